@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 
-namespace ZALNORELControl
+namespace WpfApplication1
 {
     /// <summary>
     /// Logique d'interaction pour Signals.xaml
