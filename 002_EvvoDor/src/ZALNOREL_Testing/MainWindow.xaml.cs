@@ -314,7 +314,7 @@ namespace ZALNOREL_Testing
 
                 // Adding border to TBLcontrol
                 Border border = new Border();
-                Style borderStyle = this.FindResource("TBLsBorderStyle") as Style;
+                Style borderStyle = this.ZALNORELGrid.FindResource("TBLsBorderStyle") as Style;
                 border.Style = borderStyle;
 
                 border.Child = box;

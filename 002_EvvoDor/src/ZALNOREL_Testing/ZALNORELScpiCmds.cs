@@ -231,7 +231,7 @@ namespace ZALNOREL_Testing
                     cmd += "EVENt ";
                     string[] times = time.Split(',');
                     cmd += times[0] + ",";
-                    if (times[1] == "")
+                    if (times.Length < 2 || times[1] == "")
                     {
                         cmd += "0";
                     }
