@@ -12,7 +12,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         private readonly Point[] points;
         private readonly Pen pen;
 
-        public LineGraph(PointDataSource dataSource, Pen pen)
+        internal LineGraph(PointDataSource dataSource, Pen pen)
         {
             points = dataSource.Points.ToArray();
             this.pen = pen;
@@ -21,7 +21,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// <summary>
         /// Range of the graph's own data.
         /// </summary>
-        public Rect Bounds
+        internal Rect Bounds
         {
             get
             {

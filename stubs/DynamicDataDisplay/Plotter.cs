@@ -55,7 +55,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// Data range the line graphs are drawn in; empty until FitToView, when each graph uses
         /// its own range.
         /// </summary>
-        public Rect Visible { get; private set; } = Rect.Empty;
+        internal Rect Visible { get; private set; } = Rect.Empty;
 
         public LineGraph AddLineGraph(PointDataSource dataSource, Color color, double thickness, string description)
         {
