@@ -120,9 +120,10 @@ public sealed class ZalnorelUnit : IDisposable
     }
 
     /// <summary>
-    /// Reads text and hands on each complete piece: the pieces end at any of the terminators.
+    /// Reads text and answers each complete piece (the pieces end at any of the terminators):
+    /// a reply that is not null goes back with CR LF.
     /// </summary>
-    private static void ReadPieces(NetworkStream stream, string terminators, Action<string> handle)
+    private void AnswerPieces(NetworkStream stream, string terminators, Func<string, string> answer)
     {
         byte[] buffer = new byte[1024];
         StringBuilder piece = new StringBuilder();
@@ -138,25 +139,23 @@ public sealed class ZalnorelUnit : IDisposable
                 }
                 string text = piece.ToString().Trim();
                 piece.Clear();
-                if (text.Length > 0)
-                    handle(text);
+                if (text.Length == 0)
+                    continue;
+                string reply;
+                lock (sync)
+                    reply = answer(text);
+                if (reply != null)
+                    stream.Write(Encoding.ASCII.GetBytes(reply + "\r\n"));
             }
         }
     }
 
     /// <summary>
-    /// SCPI commands end with ';' and LF CR. Queries are answered with text and CR LF.
+    /// SCPI commands end with ';' and LF CR; queries are answered.
     /// </summary>
     private void ServeScpi(NetworkStream stream)
     {
-        ReadPieces(stream, ";\n\r", command =>
-        {
-            string reply;
-            lock (sync)
-                reply = Execute(command);
-            if (reply != null)
-                stream.Write(Encoding.ASCII.GetBytes(reply + "\r\n"));
-        });
+        AnswerPieces(stream, ";\n\r", Execute);
     }
 
     private string Execute(string command)
@@ -228,22 +227,17 @@ public sealed class ZalnorelUnit : IDisposable
     /// </summary>
     private void ServeVoltmeter(NetworkStream stream)
     {
-        ReadPieces(stream, "\n", line =>
+        AnswerPieces(stream, "\n", line =>
         {
             string command = line.ToUpperInvariant();
-            string reply = null;
-            lock (sync)
-            {
-                if (command == "*RST")
-                    triggerCount = 1;
-                else if (command.StartsWith("TRIG:COUNT "))
-                    triggerCount = int.Parse(command.Substring(11));
-                else if (command == "FETCH?")
-                    reply = string.Join(",", Enumerable.Range(0, triggerCount).Select(i =>
-                        (Math.Sin(i / 10.0) + random.NextDouble() / 100).ToString("+0.000000E+00;-0.000000E+00", CultureInfo.InvariantCulture)));
-            }
-            if (reply != null)
-                stream.Write(Encoding.ASCII.GetBytes(reply + "\r\n"));
+            if (command == "*RST")
+                triggerCount = 1;
+            else if (command.StartsWith("TRIG:COUNT "))
+                triggerCount = int.Parse(command.Substring(11));
+            else if (command == "FETCH?")
+                return string.Join(",", Enumerable.Range(0, triggerCount).Select(i =>
+                    (Math.Sin(i / 10.0) + random.NextDouble() / 100).ToString("+0.000000E+00;-0.000000E+00", CultureInfo.InvariantCulture)));
+            return null;
         });
     }
 }
