@@ -24,7 +24,7 @@ public class JobTests
         zalnorelCmds.scpiEnableUartBridge("9600", "2", "NONE");
         vmetCmds.setBurstTriggerMeas(100, "VOLT:DC 10,MAX");
         double burstStartTime = Convert.ToDouble(zalnorelCmds.scpiGetSystemTime(), CultureInfo.InvariantCulture);
-        zalnorelCmds.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(burstStartTime + 5), true, Convert.ToString(10000000));
+        zalnorelCmds.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(burstStartTime + 5, CultureInfo.InvariantCulture).Replace('.', ','), true, Convert.ToString(10000000));
         Assert.Equal(new[] { "1", "9600", "2", "NONE" }, zalnorelCmds.scpiGetUartSettings());
 
         // processMeasData
@@ -35,7 +35,7 @@ public class JobTests
         Assert.Equal(100, values.Count);
         Assert.True(values.Distinct().Count() > 1);
         Assert.StartsWith("2,POS," + ((long)burstStartTime + 5) + ".", zalnorelCmds.scpiGetCatchEventTime());
-        Assert.Equal("0", zalnorelCmds.scpiGetSpiSettings()[0]);
+        Assert.Equal("0", zalnorelCmds.scpiGetUartSettings()[0]);
     }
 
     [Fact]
@@ -77,7 +77,7 @@ public class JobTests
         // initTriggerBoxes: unit i starts at (int)time + 5 + i * 50 us.
         for (int i = 0; i < 2; i++)
         {
-            scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString((int)1234.56 + 5.0 + i * 50e-6), true, "1000000000");
+            scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString((int)1234.56 + 5.0 + i * 50e-6, CultureInfo.InvariantCulture).Replace('.', ','), true, "1000000000");
         }
 
         Assert.Equal("2,POS,1239.000000000\r\n", scpi.scpiGetCatchEventTime());

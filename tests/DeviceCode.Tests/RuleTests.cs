@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -96,12 +97,17 @@ public class RuleTests
         Assert.Equal(new[] { "1", "115200", "1.5", "EVEN" }, scpi.scpiGetUartSettings());
         scpi.scpiEnableSpiBridge("2000000");
         Assert.Equal(new[] { "1", "2000000" }, scpi.scpiGetSpiSettings());
+
+        ZALNOREL_Testing.ZALNORELScpiCmds testing = new ZALNOREL_Testing.ZALNORELScpiCmds(Units.OpenTesting(unit));
+        testing.scpiDisableUartBridge();
+        Assert.Equal(new[] { "0", "115200", "1.5", "EVEN" }, testing.scpiGetUartSettings());
     }
 
     [Fact]
-    public void EventTimeFractionIsSentInNanoseconds()
+    public void EventTimeFractionIsSentInNanosecondsWhateverTheCulture()
     {
-        Units.UseCzechCulture();
+        // A decimal point culture: the time is still "seconds,fraction".
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
         using ZalnorelUnit unit = Units.Start();
         EvvoDor.ZALNORELScpiCmds scpi = new EvvoDor.ZALNORELScpiCmds(Units.OpenEvvoDor(unit));
         scpi.scpiCatchEventInit(1, "BOTH", false);
@@ -109,8 +115,44 @@ public class RuleTests
 
         scpi.scpiGenEventOut1("EVENT", "EDGE", "POS", "12,5");
         scpi.scpiGenEventOut2("EVENT", "PULS", "NEGATIVE", "7,", false, "0");
+        // A unit time of whole seconds is formatted with no fraction.
+        scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", "8", false, "0");
 
         Assert.Equal("1,POS,12.500000000\r\n", scpi.scpiGetCatchEventTime());
         Assert.Equal("2,NEG,7.000000000\r\n", scpi.scpiGetCatchEventTime());
+        Assert.Equal("2,POS,8.000000000\r\n", scpi.scpiGetCatchEventTime());
+
+        ZALNOREL_Testing.ZALNORELScpiCmds testing = new ZALNOREL_Testing.ZALNORELScpiCmds(Units.OpenTesting(unit));
+        testing.scpiGenEventOut1("EVENT", "EDGE", "POS", "3,25");
+        testing.scpiGenEventOut2("EVENT", "EDGE", "POS", "4,75", false, "0");
+
+        Assert.Equal("1,POS,3.250000000\r\n", testing.scpiGetCatchEventTime());
+        Assert.Equal("2,POS,4.750000000\r\n", testing.scpiGetCatchEventTime());
+    }
+
+    [Fact]
+    public void ReplyCutShortRaisesConnectionExceptionAndABridgeFailureKeepsScpi()
+    {
+        using ZalnorelUnit unit = Units.Start();
+        int hangUp = Units.StartPeerThatHangsUp("+1.0");
+
+        EvvoDor.ZALNORELControl evvoDor = new EvvoDor.ZALNORELControl(hangUp, Units.LOOPBACK, hangUp);
+        Assert.True(evvoDor.open());
+        Units.AssertFailsInTime<EvvoDor.ZALNORELControlConnectionException>(() => evvoDor.sendAndRecvScpi("TIME:VALue?", true));
+        ZALNOREL_Testing.ZALNORELControl testing = new ZALNOREL_Testing.ZALNORELControl(hangUp, Units.LOOPBACK, hangUp);
+        Assert.True(testing.open());
+        Units.AssertFailsInTime<ZALNOREL_Testing.ZALNORELControlConnectionException>(() => testing.sendAndRecvScpi("TIME:VALue?", true));
+
+        // The bridge peer hangs up; the SCPI link to the unit stays in use.
+        evvoDor = new EvvoDor.ZALNORELControl(unit.ScpiPort, Units.LOOPBACK, hangUp);
+        Assert.True(evvoDor.open());
+        Assert.True(evvoDor.connectToBridge());
+        Units.AssertFailsInTime<EvvoDor.ZALNORELControlConnectionException>(() => evvoDor.sendAndRecvBridge("FETCH?\n", true, 0, "\r\n"));
+        Assert.Equal("MASTER\r\n", evvoDor.sendAndRecvScpi("TIME:SYNChronized?", true));
+        testing = new ZALNOREL_Testing.ZALNORELControl(unit.ScpiPort, Units.LOOPBACK, hangUp);
+        Assert.True(testing.open());
+        Assert.True(testing.connectToBridge());
+        Units.AssertFailsInTime<ZALNOREL_Testing.ZALNORELControlConnectionException>(() => testing.sendAndRecvBridge("x\r\n", true, 0, "\r\n"));
+        Assert.Equal("MASTER\r\n", testing.sendAndRecvScpi("TIME:SYNChronized?", true));
     }
 }

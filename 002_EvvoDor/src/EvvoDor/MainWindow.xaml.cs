@@ -188,10 +188,11 @@ namespace EvvoDor
                 List<String> ips = new List<String>();
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Spaces are stripped from each line, and every line, including empty ones,
+                    // Spaces are stripped from each line, and every line that is not empty
                     // becomes an IP entry.
                     line = line.Replace(" ", string.Empty);
-                    ips.Add(line);
+                    if (line != string.Empty)
+                        ips.Add(line);
                     ipIndex++;
                 }
                 //Zavření souboru.
@@ -579,11 +580,11 @@ namespace EvvoDor
                         burstStartTime = Convert.ToDouble(time,
                             System.Globalization.CultureInfo.InvariantCulture);
                     }
-                    // Start time is the unit's system time plus 5 seconds, formatted with
-                    // Convert.ToString under the current culture, while the incoming time was
-                    // parsed with the invariant culture.
+                    // Start time is the unit's system time plus 5 seconds, passed as
+                    // "seconds,fraction" whatever the current culture.
                     zalnorelCmds.scpiGenEventOut2("EVENT", "EDGE", "POS",
-                        Convert.ToString(burstStartTime + MainWindow.TIME_TO_START_MEAS_BURST),
+                        Convert.ToString(burstStartTime + MainWindow.TIME_TO_START_MEAS_BURST,
+                            System.Globalization.CultureInfo.InvariantCulture).Replace('.', ','),
                         true,
                         Convert.ToString(BURST_PERIOD)
                         );

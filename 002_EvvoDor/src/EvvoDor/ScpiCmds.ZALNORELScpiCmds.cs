@@ -50,7 +50,7 @@ namespace EvvoDor
         /// </summary>
         public void scpiDisableUartBridge()
         {
-            zalnorelCtrl.sendAndRecvScpi("BRIDge:SPI:CONF 0", false);
+            zalnorelCtrl.sendAndRecvScpi("BRIDge:USART:CONF 0", false);
         }
 
 
@@ -174,10 +174,10 @@ namespace EvvoDor
                         cmd += "0";
                     else
                     {
-                        // "0," is prepended and parsed with the current culture, so this relies on
-                        // a comma decimal separator. Example: fraction "5" gives 0.5 s, which
-                        // becomes 500000000.
-                        double milliSec = System.Convert.ToDouble("0," + datetime[1]);
+                        // "0." is prepended and parsed with the invariant culture, whatever the
+                        // user's culture. Example: fraction "5" gives 0.5 s, which becomes
+                        // 500000000.
+                        double milliSec = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
                         milliSec *= 1000000000;
                         cmd += milliSec;
                     }
@@ -212,11 +212,11 @@ namespace EvvoDor
                     cmd += "EVENt ";
                     var datetime = time.Split(',');
                     cmd += datetime[0] + ",";
-                    if (datetime[1] == "")
+                    if (datetime.Length < 2 || datetime[1] == "")
                         cmd += "0";
                     else
                     {
-                        double milliSec = System.Convert.ToDouble("0," + datetime[1]);
+                        double milliSec = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
                         milliSec *= 1000000000;
                         cmd += milliSec;
                     }

@@ -16,13 +16,12 @@ namespace EvvoDor
         }
 
         /// <summary>
-        /// Strips only a trailing "\r\n" pair, and only when the message is longer than two
-        /// characters, so a bare "\r\n" reply is returned unchanged.
+        /// Strips only a trailing "\r\n" pair, so a bare "\r\n" reply becomes empty.
         /// </summary>
         protected string cleanRetScpiMsg(string msg)
         {
             // Pokud string konci "\r\n", odstranime jej
-            if ((msg.Length > 2) && (msg[msg.Length-2] == '\r') && (msg[msg.Length - 1] == '\n'))
+            if ((msg.Length >= 2) && (msg[msg.Length-2] == '\r') && (msg[msg.Length - 1] == '\n'))
             {
                 msg = msg.Remove(msg.Length - 2);
             }

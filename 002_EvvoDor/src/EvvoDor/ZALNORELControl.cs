@@ -68,12 +68,12 @@ namespace EvvoDor
         /// <summary>
         /// Semaphore for sending commands to ZALNOREL SCPI command server.
         /// </summary>
-        private static Semaphore scpiSemaphore;
+        private Semaphore scpiSemaphore;
 
         /// <summary>
         /// Semaphore for sending commands to V-metr bridge.
         /// </summary>
-        private static Semaphore bridgeSemaphore;
+        private Semaphore bridgeSemaphore;
 
 
         /// <summary>
@@ -96,8 +96,7 @@ namespace EvvoDor
         public bool open()
         {
 
-            // A fresh semaphore replaces the static one on every open, so all instances share
-            // whichever was created last.
+            // Each connection has its own semaphore, made anew on every open.
             scpiSemaphore = new Semaphore(1, 1);
 
             // Try to connect
@@ -195,9 +194,10 @@ namespace EvvoDor
                     var responseData = new byte[10];
                     try
                     {
-                        // A read returning 0 bytes (peer closed) adds nothing, so the loop keeps
-                        // reading without progress.
+                        // A read returning 0 bytes means the peer closed the connection.
                         int bytes = scpiStream.Read(responseData, 0, responseData.Length);
+                        if (bytes == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
 
                         recData = Encoding.ASCII.GetString(responseData, 0, bytes);
                         response += recData;
@@ -311,13 +311,13 @@ namespace EvvoDor
             }
             catch (SocketException)
             {
-                close();
+                closeConnBridge();
                 Trace.WriteLine("Spojení ztraceno4");
                 throw new ZALNORELControlConnectionException("Spojení ztraceno");
             }
             catch (IOException)
             {
-                close();
+                closeConnBridge();
                 Trace.WriteLine("Spojení ztraceno5");
                 throw new ZALNORELControlConnectionException("Spojení ztraceno");
             }
@@ -338,11 +338,14 @@ namespace EvvoDor
                 {
                     string recData;
                     // With empty endChars, one read of up to 500 bytes is returned; otherwise
-                    // reads repeat until endChars ends the text or a read returns nothing.
+                    // reads repeat until endChars ends the text. A read of 0 bytes means the
+                    // peer closed the connection.
                     var responseData = new byte[500];
                     try
                     {
                         int bytes = bridgeStream.Read(responseData, 0, responseData.Length);
+                        if (bytes == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
 
                         recData = Encoding.ASCII.GetString(responseData, 0, bytes);
                         response += recData;
@@ -360,7 +363,7 @@ namespace EvvoDor
             }
             catch (SocketException)
             {
-                close();
+                closeConnBridge();
                 Trace.WriteLine("Spojení ztraceno5");
                 throw new ZALNORELControlConnectionException("Spojení ztraceno");
             }
@@ -374,8 +377,8 @@ namespace EvvoDor
         /// <returns>True if connection was successful.</returns>
         public bool connectToBridge()
         {
-            // Separate static semaphore for the bridge, so bridge and SCPI traffic never block
-            // each other.
+            // Separate semaphore for the bridge, so bridge and SCPI traffic never block each
+            // other.
             bridgeSemaphore = new Semaphore(1, 1);
 
             // Try to connect

@@ -218,7 +218,7 @@ namespace ZALNOREL_Testing
                 int numberOfLines = 0;
                 string line;
                 // The file is read from the working directory, one address per line. Spaces are
-                // removed, and a blank line still adds an empty entry.
+                // removed, and blank lines are skipped.
                 StreamReader file = new StreamReader("ip_config.txt");
 
                 // Array to store lines.
@@ -229,7 +229,10 @@ namespace ZALNOREL_Testing
                 {
                     // Trim and add to list.
                     line = line.Replace(" ", String.Empty);
-                    tempTbls.Add(line);
+                    if (line != String.Empty)
+                    {
+                        tempTbls.Add(line);
+                    }
                     numberOfLines++;
                 }
 
@@ -397,7 +400,9 @@ namespace ZALNOREL_Testing
                 });
 
             // Any reported error ends the whole demo, including every thread and connection.
-            this.quitDemo();
+            // The calling thread is one of those aborted, so the shutdown runs on the UI thread,
+            // as the stop button's does.
+            Application.Current.Dispatcher.Invoke(() => this.quitDemo());
         }
 
         /// <summary>
@@ -454,6 +459,10 @@ namespace ZALNOREL_Testing
                 catch (System.FormatException)
                 {
                     // Nothing
+                }
+                catch (ObjectDisposedException)
+                {
+                    // A unit whose lost connection was already closed.
                 }
 
                 i++;
@@ -660,7 +669,7 @@ namespace ZALNOREL_Testing
                     scpi.scpiGenEventOut2("EVENT",
                                           "EDGE",
                                           "POS",
-                                          Convert.ToString((int)sysTimeDouble + TIME_TO_START_SIGNAL + i * PPS_TEST_HOLDOFF_OFFSET),
+                                          Convert.ToString((int)sysTimeDouble + TIME_TO_START_SIGNAL + i * PPS_TEST_HOLDOFF_OFFSET, CultureInfo.InvariantCulture).Replace('.', ','),
                                           true,
                                           Convert.ToString(PULSE_PERIOD));
                 }
@@ -822,7 +831,7 @@ namespace ZALNOREL_Testing
                                 // Pulse j is scheduled OUT_TEST_TIME_TO_GENERATE ms after the read
                                 // time, plus 10 ms per pulse. With a read time of 100, pulse 0 is
                                 // at 103.0 and pulse 9 at 103.09.
-                                scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(sysTimeDouble + OUT_TEST_TIME_TO_GENERATE / 1000.0 + 10.0 * j / 1000), false, "0");
+                                scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(sysTimeDouble + OUT_TEST_TIME_TO_GENERATE / 1000.0 + 10.0 * j / 1000, CultureInfo.InvariantCulture).Replace('.', ','), false, "0");
                                 // A pause after each scheduled pulse, so ten pulses take at least
                                 // two seconds per unit.
                                 Thread.Sleep(OUT_TEST_DEBUG_SLEEP);

@@ -26,9 +26,8 @@ namespace ZALNOREL_Testing
         /// <returns></returns>
         protected string cleanRetScpiMsg(string msg)
         {
-            // Strips only a trailing "\r\n"; a message of two or fewer chars, or one ending
-            // otherwise, comes back unchanged.
-            if (msg.Length > 2 && msg[msg.Length - 2] == '\r' && msg[msg.Length - 1] == '\n')
+            // Strips only a trailing "\r\n", so a bare "\r\n" reply becomes empty.
+            if (msg.Length >= 2 && msg[msg.Length - 2] == '\r' && msg[msg.Length - 1] == '\n')
             {
                 msg = msg.Remove(msg.Length - 2);
             }

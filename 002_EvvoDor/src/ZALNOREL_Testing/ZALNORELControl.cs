@@ -53,11 +53,11 @@ namespace ZALNOREL_Testing
         /// <summary>
         /// Used for synchronizing access to scpi stream from more threads.
         /// </summary>
-        static private Semaphore scpiSemaphore;
+        private Semaphore scpiSemaphore;
         /// <summary>
         /// Used for synchronizing access to bridge stream from more threads.
         /// </summary>
-        static private Semaphore bridgeSemaphore;
+        private Semaphore bridgeSemaphore;
 
         /// <summary>
         /// Constructor.
@@ -78,8 +78,7 @@ namespace ZALNOREL_Testing
         /// <returns>True if connection connected, else false.</returns>
         public bool open()
         {
-            // A new semaphore is made on every open and is shared by all instances because it is
-            // static, so opening a second control replaces the lock of the first.
+            // Each control has its own semaphore, made anew on every open.
             scpiSemaphore = new Semaphore(1, 1);
 
             try
@@ -187,6 +186,11 @@ namespace ZALNOREL_Testing
                     try
                     {
                         int count = scpiStream.Read(buffer, 0, buffer.Length);
+                        // A read of 0 bytes means the peer closed the connection.
+                        if (count == 0)
+                        {
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        }
                         tmp = Encoding.ASCII.GetString(buffer, 0, count);
 
                         retVal += tmp;
@@ -311,9 +315,8 @@ namespace ZALNOREL_Testing
             }
             catch (SocketException)
             {
-                // A bridge failure calls close, which shuts the scpi connection, not the bridge
-                // connection.
-                close();
+                // A bridge failure closes the bridge connection; the scpi connection stays.
+                closeConnBridge();
 
                 Trace.WriteLine("Spojení ztraceno4");
 
@@ -322,7 +325,7 @@ namespace ZALNOREL_Testing
             }
             catch (System.IO.IOException)
             {
-                close();
+                closeConnBridge();
 
                 Trace.WriteLine("Spojení ztraceno5");
 
@@ -349,6 +352,10 @@ namespace ZALNOREL_Testing
                     try
                     {
                         int count = bridgeStream.Read(buffer, 0, buffer.Length);
+                        if (count == 0)
+                        {
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        }
                         tmp = Encoding.ASCII.GetString(buffer, 0, count);
 
                         retVal += tmp;
@@ -364,7 +371,7 @@ namespace ZALNOREL_Testing
             }
             catch (SocketException)
             {
-                close();
+                closeConnBridge();
 
                 //throw exception that will inform a gui to close a connection
                 Trace.WriteLine("Spojení ztraceno5");
@@ -380,8 +387,7 @@ namespace ZALNOREL_Testing
         /// <returns>True if connection estabilished.</returns>
         public bool connectToBridge()
         {
-            // Same as open: a new static semaphore is made on every connect and shared by all
-            // instances.
+            // Same as open: a new semaphore is made on every connect.
             bridgeSemaphore = new Semaphore(1, 1);
 
             try

@@ -45,8 +45,7 @@ namespace ZALNOREL_Testing
         /// </summary>
         public void scpiDisableUartBridge()
         {
-            // This sends the SPI bridge command with 0.
-            string cmd = "BRIDge:SPI:CONF 0";
+            string cmd = "BRIDge:USART:CONF 0";
 
             zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
         }
@@ -184,10 +183,9 @@ namespace ZALNOREL_Testing
                         }
                         else
                         {
-                            // The fraction is rebuilt with a comma as decimal separator, so
-                            // parsing depends on the current culture; in a comma culture "0,5"
-                            // times 1e9 gives 500000000 ns.
-                            double ns = Convert.ToDouble("0," + times[1]);
+                            // The fraction is rebuilt with a point and parsed with the invariant
+                            // culture, so "0.5" times 1e9 gives 500000000 ns in any culture.
+                            double ns = Convert.ToDouble("0." + times[1], System.Globalization.CultureInfo.InvariantCulture);
                             ns *= 1000 * 1000 * 1000;
                             // The double is appended with the current culture's formatting, so
                             // large or fractional values may not print as a plain integer.
@@ -237,7 +235,7 @@ namespace ZALNOREL_Testing
                     }
                     else
                     {
-                        double ns = System.Convert.ToDouble("0," + times[1]);
+                        double ns = System.Convert.ToDouble("0." + times[1], System.Globalization.CultureInfo.InvariantCulture);
                         ns *= 1000 * 1000 * 1000;
                         cmd += ns;
                     }
