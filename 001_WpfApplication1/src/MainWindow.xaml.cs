@@ -52,7 +52,8 @@ namespace WpfApplication1
                 else
                 {
                     connectThread.Abort();
-                    scpi.closeAll();
+                    if (scpi != null)
+                        scpi.closeAll();
                     beforeConnGrid.Visibility = Visibility.Visible;
                     afterConnGrid.Visibility = Visibility.Collapsed;
                     ipAddTextBox.Enabled = true;
@@ -64,15 +65,26 @@ namespace WpfApplication1
 
 
             /// <summary>
-            /// Runs off the UI thread so the blocking TCP connect does not freeze the window. It
-            /// reads the WinForms text boxes from this thread.
+            /// Runs off the UI thread so the blocking TCP connect does not freeze the window. The
+            /// WinForms text boxes are read on the UI thread; a port box that holds no number
+            /// fails the connection.
             /// </summary>
             private void connectThreadFunc()
             {
-                scpi = new ScpiCtrl(Convert.ToInt32(portScpiTextBox.Text), 
-                                    cleanIpAdd(ipAddTextBox.Text), 
-                                    Convert.ToInt32(portScpiSrqTextBox.Text));
-			    if(scpi.open())
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    try
+                    {
+                        scpi = new ScpiCtrl(Convert.ToInt32(portScpiTextBox.Text), 
+                                            cleanIpAdd(ipAddTextBox.Text), 
+                                            Convert.ToInt32(portScpiSrqTextBox.Text));
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                    {
+                        scpi = null;
+                    }
+                }));
+			    if(scpi != null && scpi.open())
 			    {
                     // The initial queries run inside Invoke, so the UI thread blocks on the
                     // network while the SCPI poll threads compete for the same lock.

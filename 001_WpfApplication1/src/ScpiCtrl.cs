@@ -110,30 +110,37 @@ namespace WpfApplication1
         /// Every command goes through here so that send and reply stay paired under the shared
         /// lock. Without it, the SRQ thread and the poll thread could read each other's replies.
         /// waitAfterRead keeps the lock held after the exchange, so the next command waits, for
-        /// example 200 ms after a LAN change.
+        /// example 200 ms after a LAN change. The lock is released even when the exchange throws
+        /// or the thread is aborted.
         /// </summary>
         private    string sendAndRecvScpi(string cmd, bool receive, int waitAfterRead = 0)
         {
             // Sleeps before taking the lock, which gives other waiting threads a chance to get in.
             Thread.Sleep(10);
             scpiSemaphore.WaitOne();
-            sendScpiCmd(cmd);
             string recv;
-            if (receive)
-            {
-                recv = recvFromScpi();
-                Trace.WriteLine("Prij:'"+recv+"'");
-            }
-            else
-                recv = "";
             try
             {
+                sendScpiCmd(cmd);
+                if (receive)
+                {
+                    recv = recvFromScpi();
+                    Trace.WriteLine("Prij:'"+recv+"'");
+                }
+                else
+                    recv = "";
                 if (waitAfterRead != 0)
                     Thread.Sleep(waitAfterRead);
-                scpiSemaphore.Release();
             }
-            catch (SemaphoreFullException)
-            { }
+            finally
+            {
+                try
+                {
+                    scpiSemaphore.Release();
+                }
+                catch (SemaphoreFullException)
+                { }
+            }
             return recv;
         }
         
@@ -167,12 +174,17 @@ namespace WpfApplication1
                 close();
                 Trace.WriteLine("Spojení ztraceno");
             }
+            catch (IOException)
+            {
+                close();
+                Trace.WriteLine("Spojení ztraceno");
+            }
         }
         
         /// <summary>
         /// Reads in 10-byte chunks until the text ends with CR LF. A read timeout (600 ms) raises
         /// IOException, and the loop stops with whatever arrived, possibly "". A zero-byte read
-        /// with no CR LF keeps looping.
+        /// means the device closed the connection, which is then closed here too.
         /// </summary>
         private    string recvFromScpi()
         {
@@ -186,6 +198,8 @@ namespace WpfApplication1
                     try
                     {
                         int bytes = scpiStream.Read(responseData, 0, responseData.Length);
+                        if (bytes == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
                         respString = Encoding.ASCII.GetString(responseData, 0, bytes);
                         recv += respString;
                     }
@@ -210,20 +224,20 @@ namespace WpfApplication1
         }
 
         /// <summary>
-        /// Stops SRQ polling first, frees the command lock so no thread stays blocked on it, then
-        /// aborts the poll thread and closes the socket.
+        /// Stops SRQ polling and the poll thread first, then frees the command lock so no thread
+        /// stays blocked on it, and closes the socket.
         /// </summary>
         public    void close()
         {
             closeConnSRQ();
+            if (scpiThread != null)
+                scpiThread.Abort();
             try
             {
                 ScpiCtrl.scpiSemaphore.Release();
             }
             catch (SemaphoreFullException)
             { }
-            if (scpiThread != null)
-                scpiThread.Abort();
             if (scpiStream != null)
                 scpiStream.Close();
             if (scpiClient != null)
@@ -289,7 +303,12 @@ namespace WpfApplication1
             }
             catch (SocketException)
             {
-                close();
+                closeConnBridge();
+                Trace.WriteLine("Spojení ztraceno");
+            }
+            catch (IOException)
+            {
+                closeConnBridge();
                 Trace.WriteLine("Spojení ztraceno");
             }
             try
@@ -461,9 +480,9 @@ namespace WpfApplication1
         
         /// <summary>
         /// Only "PPS" and "EVENT" are accepted. For EVENT, time is "seconds,fraction" with a comma
-        /// decimal. For example "5,25" gives "5," and 0,25*1e9 = 250000000. The fraction is parsed
-        /// with the current culture, so it relies on comma being the decimal separator. A time with
-        /// no comma throws IndexOutOfRangeException.
+        /// decimal. For example "5,25" gives "5," and 0.25*1e9 = 250000000. The fraction is parsed
+        /// with the invariant culture, so any user culture gives the same time. A time with no
+        /// comma throws IndexOutOfRangeException.
         /// </summary>
         public    void scpiGenEventOut(int outX, string signal, string type, string slope, string time, bool periodically = false, string period="0")
         {
@@ -484,7 +503,7 @@ namespace WpfApplication1
                         cmd += "0";
                     else
                     {
-                        double t = System.Convert.ToDouble("0," + sec[1]);
+                        double t = System.Convert.ToDouble("0." + sec[1], System.Globalization.CultureInfo.InvariantCulture);
                         t *= 1000000000;
                         cmd += t;
                     }

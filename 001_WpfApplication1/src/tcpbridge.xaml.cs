@@ -53,12 +53,12 @@ namespace WpfApplication1
         }
 
         /// <summary>
-        /// Index 0 is the only interface listed, and stop bits and parity are disabled for it.
-        /// setUartOptions selects index 1, which is beyond the one item in the list.
+        /// UART at index 0 is the only interface listed, and stop bits and parity are enabled for
+        /// it only.
         /// </summary>
         private void disableBridgeOptions()
         {
-            if(interfaceCombo.SelectedIndex == 0)
+            if((string)interfaceCombo.SelectedItem != "UART")
             {
                 stopBitCombo.IsEnabled = false;
                 parityCombo.IsEnabled = false;
@@ -91,7 +91,7 @@ namespace WpfApplication1
         /// </summary>
         public void setUartOptions(string baudrate, string stopBits, string parity)
         {
-            interfaceCombo.SelectedIndex = 1;
+            interfaceCombo.SelectedIndex = 0;
             speedTextBox.Text = baudrate;
             switch (stopBits)
             {
@@ -128,8 +128,8 @@ namespace WpfApplication1
         }
 
         /// <summary>
-        /// Toggles the state even if connectToBridge returns false. The bridge is configured on the
-        /// device before the data socket opens.
+        /// Toggles the state only when the data socket opens. The port box is read first, then the
+        /// bridge is configured on the device before the data socket opens.
         /// </summary>
         private void connBridgeButton_Click(object sender, RoutedEventArgs e)
         {
@@ -175,14 +175,23 @@ namespace WpfApplication1
                     default:
                         throw new System.ArgumentException();
                 }
+                int port;
+                if (!int.TryParse(portTcpBrTextBox.Text, out port))
+                {
+                    MessageBox.Show("Nepodařilo se připojit k zařízení");
+                    return;
+                }
                 scpi.scpiEnableUartBridge(
                     speedTextBox.Text.Replace(" ", ""), 
                     stopBits,
                     parity
                     );
 
-                // Convert.ToInt32 throws on an empty or non-numeric port box.
-                scpi.connectToBridge(Convert.ToInt32(portTcpBrTextBox.Text));
+                if (!scpi.connectToBridge(port))
+                {
+                    MessageBox.Show("Nepodařilo se připojit k zařízení");
+                    return;
+                }
                 connBridgeButton.Content = "Odpojit";
                 sendButton.IsEnabled = true;
             }
