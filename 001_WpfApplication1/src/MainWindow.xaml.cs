@@ -23,7 +23,7 @@ namespace WpfApplication1
             return scpi;
         }
 
-        public tcpBridge getTcpBrige()
+        public tcpBridge getTcpBridge()
         {
             return tcpBridgeUC;
         }

@@ -271,7 +271,7 @@ namespace WpfApplication1
                     {
                         Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
-                            tcpBridge bridge = ((MainWindow)Application.Current.MainWindow).getTcpBrige();
+                            tcpBridge bridge = ((MainWindow)Application.Current.MainWindow).getTcpBridge();
                             bridge.addReceivedText(responseData);
                         }));
                     }

@@ -32,34 +32,34 @@ namespace WpfApplication1
             // Setting the selection raises SelectionChanged, which enables the event controls for
             // "Událost".
             signalCombo.SelectedIndex = 0;
-            List<string> tempList = new List<string>();
-            tempList.Add("OUT1");
-            tempList.Add("OUT2");
-            tempList.Add("OUT3");
-            outCombo.ItemsSource = tempList;
+            List<string> outComboList = new List<string>();
+            outComboList.Add("OUT1");
+            outComboList.Add("OUT2");
+            outComboList.Add("OUT3");
+            outCombo.ItemsSource = outComboList;
             outCombo.SelectedIndex = 0;
-            List<string> comboList2 = new List<string>();
-            comboList2.Add("Hrana");
-            comboList2.Add("Puls");
-            eventCombo.ItemsSource = comboList2;
+            List<string> eventComboList = new List<string>();
+            eventComboList.Add("Hrana");
+            eventComboList.Add("Puls");
+            eventCombo.ItemsSource = eventComboList;
             eventCombo.SelectedIndex = 0;
-            List<string> comboList3 = new List<string>();
-            comboList3.Add("Náběžná");
-            comboList3.Add("Spádová");
-            edgeCombo.ItemsSource = comboList3;
+            List<string> edgeComboList = new List<string>();
+            edgeComboList.Add("Náběžná");
+            edgeComboList.Add("Spádová");
+            edgeCombo.ItemsSource = edgeComboList;
             edgeCombo.SelectedIndex = 0;
-            List<string> comboList4 = new List<string>();
-            comboList4.Add("IN1");
-            comboList4.Add("IN2");
-            inCombo.ItemsSource = comboList4;
+            List<string> inComboList = new List<string>();
+            inComboList.Add("IN1");
+            inComboList.Add("IN2");
+            inCombo.ItemsSource = inComboList;
             inCombo.SelectedIndex = 0;
-            List<string> comboList5 = new List<string>();
-            comboList5.Add("Obě hrany");
-            comboList5.Add("Náběžná");
+            List<string> inEdgeComboList = new List<string>();
+            inEdgeComboList.Add("Obě hrany");
+            inEdgeComboList.Add("Náběžná");
             // This text must match the "Sestupná" case in catchEvButton_Click, while the generator
             // side uses "Spádová".
-            comboList5.Add("Sestupná");
-            inEdgeCombo.ItemsSource = comboList5;
+            inEdgeComboList.Add("Sestupná");
+            inEdgeCombo.ItemsSource = inEdgeComboList;
             inEdgeCombo.SelectedIndex = 0;
         }
 
