@@ -71,7 +71,7 @@ namespace WpfApplication1
             /// </summary>
             private void connectThreadFunc()
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     try
                     {
@@ -83,12 +83,12 @@ namespace WpfApplication1
                     {
                         scpi = null;
                     }
-                }));
+                });
 			    if(scpi != null && scpi.open())
 			    {
                     // The initial queries run inside Invoke, so the UI thread blocks on the
                     // network while the SCPI poll threads compete for the same lock.
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         string rawGW = scpi.scpiGetGW();
                         string rawMask = scpi.scpiGetNetmask();
@@ -118,16 +118,16 @@ namespace WpfApplication1
                         ipAddTextBox.Enabled = false;
                         mainTabControl.IsEnabled = true;
                         signalsUC.clearAll();                
-                    }));
+                    });
 			    }
 			    else
 			    {
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         connected = !connected;
                         MessageBox.Show("Nepodařilo se připojit k zařízení");
                         connectBut.Content = "Připojit";
-                    }));
+                    });
 			    }
             }
 

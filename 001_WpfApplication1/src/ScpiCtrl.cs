@@ -90,16 +90,16 @@ namespace WpfApplication1
             while (true)
             {
                 string val = scpiGetSystemTime();
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     ((MainWindow)Application.Current.MainWindow).sysTimeLabelSetText(val);
-                }));
+                });
 
                 val = scpiGetSyncState();
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     ((MainWindow)Application.Current.MainWindow).syncStateLabelSetText(val);
-                }));
+                });
                 Thread.Sleep(10);
             }
         }
@@ -269,11 +269,11 @@ namespace WpfApplication1
                     // Empty reads are not sent to the UI.
                     if (responseData.Length > 0)
                     {
-                        Application.Current.Dispatcher.Invoke((Action)(() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
                             tcpBridge bridge = ((MainWindow)Application.Current.MainWindow).getTcpBridge();
                             bridge.addReceivedText(responseData);
-                        }));
+                        });
                     }
                 }
                 catch (IOException)
@@ -358,8 +358,6 @@ namespace WpfApplication1
             { }
             if (bridgeThread != null)
                 bridgeThread.Abort();
-            if (bridgeThread != null)
-                bridgeThread.Abort();
             if (bridgeStream != null)
                 bridgeStream.Close();
             if (bridgeClient != null)
@@ -398,14 +396,14 @@ namespace WpfApplication1
                 while(true)
                 {
                     catched = scpiGetCatchEventTime();
-                    if(catched.Length == 0 || catched == "NONE\r\n" || catched == "")
+                    if(catched.Length == 0 || catched == "NONE\r\n")
                         break;
 
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         Signals signals = ((MainWindow)Application.Current.MainWindow).getSignals();
                         signals.addCatchedEvents(catched);
-                    }));
+                    });
                 }
                 Thread.Sleep(10);
             }
@@ -421,8 +419,8 @@ namespace WpfApplication1
         /*          Enable bridge */
         public    void scpiEnableUartBridge(string baudrate, string stopBits, string parity)
         {
-            string recv = sendAndRecvScpi("BRIDge:USART:CONF 1," + baudrate + ","
-                                            + stopBits + "," + parity, false);
+            sendAndRecvScpi("BRIDge:USART:CONF 1," + baudrate + ","
+                            + stopBits + "," + parity, false);
 	    }
 	
         /*          Catch-events */
@@ -489,7 +487,7 @@ namespace WpfApplication1
             if(!(outX == 1 || outX == 2 || outX == 3))
                 throw new System.ArgumentException();
             string cmd = "SIGnal:OUT" + outX + ":";
-            switch ((string)signal)
+            switch (signal)
             {
                 case "PPS":
                     cmd += "EVENt 0,0,edge,positive,1,1000000000";

@@ -348,7 +348,7 @@ namespace WpfApplication1
                     throw new ArgumentException();
             }
             // Passing true asks the device to capture only a single edge.
-            scpi.scpiCatchEventInit(input, edges, (inOneEdgeCheckBox.IsChecked == true ? true : false));
+            scpi.scpiCatchEventInit(input, edges, inOneEdgeCheckBox.IsChecked == true);
         }
 
         private void catchEvDisableButton_Click(object sender, RoutedEventArgs e)
