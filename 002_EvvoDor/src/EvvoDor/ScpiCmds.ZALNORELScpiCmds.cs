@@ -24,7 +24,7 @@ namespace EvvoDor
         public void scpiEnableUartBridge(string baudrate, string stopBits, string parity)
         {
 
-            string response = zalnorelCtrl.sendAndRecvScpi("BRIDge:USART:CONF 1," + baudrate + "," + stopBits + "," + parity, false);
+            zalnorelCtrl.sendAndRecvScpi("BRIDge:USART:CONF 1," + baudrate + "," + stopBits + "," + parity, false);
 
 
 
@@ -38,7 +38,7 @@ namespace EvvoDor
         public void scpiEnableSpiBridge(string baudrate)
         {
 
-            string response = zalnorelCtrl.sendAndRecvScpi("BRIDge:SPI:CONF 1," + baudrate, false);
+            zalnorelCtrl.sendAndRecvScpi("BRIDge:SPI:CONF 1," + baudrate, false);
 
 
 
@@ -63,8 +63,7 @@ namespace EvvoDor
         public string scpiGetCatchEventTime()
         {
             string cmd = "SIGnal:IN:DATA?";
-            string response = zalnorelCtrl.sendAndRecvScpi(cmd, true);
-            return response;
+            return zalnorelCtrl.sendAndRecvScpi(cmd, true);
         }
 
         /// <summary>
@@ -177,9 +176,9 @@ namespace EvvoDor
                         // "0." is prepended and parsed with the invariant culture, whatever the
                         // user's culture. Example: fraction "5" gives 0.5 s, which becomes
                         // 500000000.
-                        double milliSec = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
-                        milliSec *= 1000000000;
-                        cmd += milliSec;
+                        double ns = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
+                        ns *= 1000000000;
+                        cmd += ns;
                     }
                     cmd += "," + type + "," + slope;
                     break;
@@ -216,9 +215,9 @@ namespace EvvoDor
                         cmd += "0";
                     else
                     {
-                        double milliSec = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
-                        milliSec *= 1000000000;
-                        cmd += milliSec;
+                        double ns = System.Convert.ToDouble("0." + datetime[1], System.Globalization.CultureInfo.InvariantCulture);
+                        ns *= 1000000000;
+                        cmd += ns;
                     }
                     cmd += "," + type + "," + slope;
                     // Example tail: periodically true, period "1000" appends ",1,1000".
@@ -286,7 +285,7 @@ namespace EvvoDor
         /// <returns>Vraci stav syncronizace na ZALNOREL.</returns>
         public string scpiGetSyncState()
         {
-            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("TIME:SYNChronized?", true)); ;
+            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("TIME:SYNChronized?", true));
         }
 
 
@@ -296,7 +295,7 @@ namespace EvvoDor
         /// <returns></returns>
         public string scpiGetGW()
         {
-            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("LAN:GATEway?", true)); ;
+            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("LAN:GATEway?", true));
             
         }
 
@@ -306,7 +305,7 @@ namespace EvvoDor
         /// <returns></returns>
         public string scpiGetNetmask()
         {
-            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("LAN:NETMask?", true)); ;
+            return cleanRetScpiMsg(zalnorelCtrl.sendAndRecvScpi("LAN:NETMask?", true));
 
         }
 

@@ -33,7 +33,7 @@ namespace EvvoDor
         private int scpiPort;
 
         /// <summary>
-        /// Port for VmetrScpiCmds.
+        /// Port for VmetScpiCmds.
         /// </summary>
         private int bridgePort;
 
@@ -55,12 +55,12 @@ namespace EvvoDor
         TcpClient scpiClient;
 
         /// <summary>
-        /// TCP network stream for communication with VmetrScpiCmds.
+        /// TCP network stream for communication with VmetScpiCmds.
         /// </summary>
         NetworkStream bridgeStream;
 
         /// <summary>
-        /// TCP client for communication with VmetrScpiCmds.
+        /// TCP client for communication with VmetScpiCmds.
         /// </summary>
         TcpClient bridgeClient;
 

@@ -26,7 +26,7 @@ namespace ZALNOREL_Testing
             // Parameters are joined as given, with no check, so the caller must pass values in the
             // format the device accepts.
             string cmd = "BRIDge:USART:CONF 1," + baudrate + "," + stopBits + "," + parity;
-            string recv = zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
+            zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace ZALNOREL_Testing
         {
             string cmd = "BRIDge:SPI:CONF 1," + baudrate;
 
-            string recv = zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
+            zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
         }
 
         /// <summary>
@@ -110,13 +110,12 @@ namespace ZALNOREL_Testing
             cmd += edge;
             cmd += "," + (single ? "1" : "0");
 
-            string recv;
 
             // The status registers are set and the event status register is read (clearing it per
             // the usual *ESR? behaviour) before the input event is armed; the reply is not used.
-            recv = zalnorelCtrl.sendAndRecvScpi("*SRE 32", false, 0);
-            recv = zalnorelCtrl.sendAndRecvScpi("*ESE 2", false, 0);
-            recv = zalnorelCtrl.sendAndRecvScpi("*ESR?", true, 0);
+            zalnorelCtrl.sendAndRecvScpi("*SRE 32", false, 0);
+            zalnorelCtrl.sendAndRecvScpi("*ESE 2", false, 0);
+            zalnorelCtrl.sendAndRecvScpi("*ESR?", true, 0);
 
             zalnorelCtrl.sendAndRecvScpi(cmd, false, 0);
         }
@@ -357,7 +356,7 @@ namespace ZALNOREL_Testing
             string cmd = "LAN:GATEway";
             cmd += " " + createEthAddForScpi(gateWay);
             
-            string recv = zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
+            zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
         }
 
         /// <summary>
@@ -370,7 +369,7 @@ namespace ZALNOREL_Testing
             string cmd = "LAN:IPaddress";
             cmd += " " + createEthAddForScpi(ipAdd);
 
-            string recv = zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
+            zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
         }
 
         /// <summary>
@@ -382,7 +381,7 @@ namespace ZALNOREL_Testing
             string cmd = "LAN:NETMask";
             cmd += " " + createEthAddForScpi(netMask);
 
-            string recv = zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
+            zalnorelCtrl.sendAndRecvScpi(cmd, false, 200);
         }
 
         /// <summary>
