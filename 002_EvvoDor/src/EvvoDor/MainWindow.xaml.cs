@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using EvvoDor;
 using System.IO;
 using System.Linq;
 using System.ComponentModel;
@@ -176,7 +175,6 @@ namespace EvvoDor
         {
             InitializeComponent();
             //Načtení konfigurace IP adres z ip_config.txt
-            int ipIndex = 0;
             //Objekt ze souboru načteného textu.
             String line;
             // Only FileNotFoundException falls back to the built-in IP list; other read errors are
@@ -193,7 +191,6 @@ namespace EvvoDor
                     line = line.Replace(" ", string.Empty);
                     if (line != string.Empty)
                         ips.Add(line);
-                    ipIndex++;
                 }
                 //Zavření souboru.
                 sr.Close();
@@ -248,8 +245,7 @@ namespace EvvoDor
                 }
                 //Vytvoření obalu.
                 Border border = new Border();
-                var style = FindResource("TBLsBorderStyle") as Style;
-                border.Style = style;
+                border.Style = FindResource("TBLsBorderStyle") as Style;
                 border.Child = textBlock;
                 //Nastavení pozice Borderu.
                 Grid.SetRow(border, i / MainWindow.CNT_ZALNOREL_INFO_ROWS);
@@ -613,7 +609,7 @@ namespace EvvoDor
             //Odstranění dat.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                ((Plotter)plotter).Children.RemoveAll(typeof(LineGraph));
+                plotter.Children.RemoveAll(typeof(LineGraph));
             });
             //Index ZALNOREL.
             int i = 0;
@@ -646,7 +642,7 @@ namespace EvvoDor
             Application.Current.Dispatcher.Invoke(() =>
             {
                 //Automatické nastavení Viewportu.
-                ((Plotter2D)plotter).FitToView();
+                plotter.FitToView();
             });
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -661,18 +657,18 @@ namespace EvvoDor
         /// <param name="zalnorelIndex">Index ZALNOREL v zařízeních.</param>
         private void showDataOnPlot(List<double> values, int zalnorelIndex)
         {
-            double[] roundedVal = new double[values.Count];
+            double[] timeArray = new double[values.Count];
             double[] valueArray = new double[values.Count];
             for (var i = 0; i < values.Count; i++)
             {
                 //Čas měření v ms odvozený od periody triggeru.
-                roundedVal[i] = i * (BURST_PERIOD / GRAPH_TIME_DIVIDOR);
+                timeArray[i] = i * (BURST_PERIOD / GRAPH_TIME_DIVIDOR);
                 valueArray[i] = values.ElementAt(i);
             }
 
             //Pro bodový graf je třeba dat formátu příjmajícího v konstruktoru:IPointDataSource.
             //X odpovídá ose X; Y odpovídá ose Y.
-            var xDataSource = roundedVal.AsXDataSource();
+            var xDataSource = timeArray.AsXDataSource();
             var yDataSource = valueArray.AsYDataSource();
 
             //Vytvoření data source.
