@@ -195,7 +195,7 @@ namespace ZALNOREL_Testing
         ///     The configuration of testing method to show in app.
         /// </summary>
         private string TEST_CONFIGURATION = "Posílání a příjem zpráv délky "
-                                     + (INIT_THREAD_SLEEP) + " znaků s prodlevou "
+                                     + (TestCmds.TEST_MESSAGE_LENGTH) + " znaků s prodlevou "
                                      + (MESSAGE_THREAD_SLEEP) + " ms";
 
         /// <summary>
@@ -215,7 +215,6 @@ namespace ZALNOREL_Testing
 
             try
             {
-                int numberOfLines = 0;
                 string line;
                 // The file is read from the working directory, one address per line. Spaces are
                 // removed, and blank lines are skipped.
@@ -233,7 +232,6 @@ namespace ZALNOREL_Testing
                     {
                         tempTbls.Add(line);
                     }
-                    numberOfLines++;
                 }
 
                 // Close.
@@ -302,7 +300,7 @@ namespace ZALNOREL_Testing
                 box.Margin = new Thickness(4);
                 // This starting text already contains the exact separator string, so the first
                 // split in statusThreadFunc and testMessageThread has a second part.
-                box.Text = this.TRIGGERBOX_IPS[i] + "\n Stav: nepřipojeno.\n\n\nStav odesílaných zpráv:\n" + 0;
+                box.Text = this.TRIGGERBOX_IPS[i] + "\n Stav: nepřipojeno." + ZALNOREL_STATUS_CONNECTION_SPLIT_TEXT + 0;
 
                 box.TextWrapping = TextWrapping.Wrap;
                 box.Height = box.LineHeight * CNT_ZALNOREL_INFO_ROWS / 2; // Because we also have border.
@@ -317,8 +315,7 @@ namespace ZALNOREL_Testing
 
                 // Adding border to TBLcontrol
                 Border border = new Border();
-                Style borderStyle = this.ZALNORELGrid.FindResource("TBLsBorderStyle") as Style;
-                border.Style = borderStyle;
+                border.Style = this.ZALNORELGrid.FindResource("TBLsBorderStyle") as Style;
 
                 border.Child = box;
 
@@ -619,23 +616,23 @@ namespace ZALNOREL_Testing
             {
                 // Each unit uses the SCPI port for commands and a separate port for the data
                 // bridge.
-                ZALNORELControl temp = new ZALNORELControl(SCPI_PORT, ip, TCP_BRIDGE_PORT);
+                ZALNORELControl newBox = new ZALNORELControl(SCPI_PORT, ip, TCP_BRIDGE_PORT);
 
                 // Open scpi connection.
-                if (!temp.open())
+                if (!newBox.open())
                 {
                     this.demoErrorHandle("Chyba: Nepodařilo se připojit k zařízení s IP:" + ip, 2);
                 }
 
                 // Open bridge connection.
-                if (!temp.connectToBridge())
+                if (!newBox.connectToBridge())
                 {
                     this.demoErrorHandle("Chyba: Nepodařilo se připojit k zařízení s IP:" + ip + ".", 3);
                 }
 
                 // The unit is added even if opening failed, so the list indices keep matching the
                 // address array.
-                this.triggerBoxes.Add(temp);
+                this.triggerBoxes.Add(newBox);
             }
 
             // Device initialization.
@@ -764,10 +761,10 @@ namespace ZALNOREL_Testing
                              // Debug do textu.
                              this.triggerBoxTextBoxes.ElementAt(zalnorelIndex).Text = 
                                  splittedText[0] 
-                                 + "\n\n\nStav odesílaných zpráv:\n" 
+                                 + ZALNOREL_STATUS_CONNECTION_SPLIT_TEXT
                                  + "počet odeslaných zpráv:" + msgsSent 
                                  + "\npočet vadných zpráv:"+ errMsgs
-                                 + "\npočet odeslaných znaků:" + msgsSent*INIT_THREAD_SLEEP;
+                                 + "\npočet odeslaných znaků:" + msgsSent*TestCmds.TEST_MESSAGE_LENGTH;
                          });
 
                     // This pause sets the message rate at about four per second, on top of the
@@ -831,7 +828,7 @@ namespace ZALNOREL_Testing
                                 // Pulse j is scheduled OUT_TEST_TIME_TO_GENERATE ms after the read
                                 // time, plus 10 ms per pulse. With a read time of 100, pulse 0 is
                                 // at 103.0 and pulse 9 at 103.09.
-                                scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(sysTimeDouble + OUT_TEST_TIME_TO_GENERATE / 1000.0 + 10.0 * j / 1000, CultureInfo.InvariantCulture).Replace('.', ','), false, "0");
+                                scpi.scpiGenEventOut2("EVENT", "EDGE", "POS", Convert.ToString(sysTimeDouble + OUT_TEST_TIME_TO_GENERATE / 1000.0 + OUT_TEST_TIME_BETWEEN_PULSES * j / 1000.0, CultureInfo.InvariantCulture).Replace('.', ','), false, "0");
                                 // A pause after each scheduled pulse, so ten pulses take at least
                                 // two seconds per unit.
                                 Thread.Sleep(OUT_TEST_DEBUG_SLEEP);
